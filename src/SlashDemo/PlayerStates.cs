@@ -1,0 +1,12 @@
+using System;
+
+namespace SlashDemo
+{
+    [Serializable]
+    public enum PlayerStates
+    {
+        Human,
+        Ghost,
+        Death,
+    }
+}
