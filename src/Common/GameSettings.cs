@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using Common.SettingsUI;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace Common
 {

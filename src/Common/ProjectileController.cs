@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using Singularity.Projectile.Addon;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
 
 namespace Common

@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using Singularity.Session;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.InputSystem;

@@ -1,0 +1,48 @@
+// Plain stand-in for Unity navigation (UnityEngine.AI): an agent that walks straight to its destination, no mesh.
+namespace UnityEngine.AI
+{
+    public class NavMeshAgent : Behaviour
+    {
+        public float speed = 3.5f;
+        public float angularSpeed = 120f;
+        public float stoppingDistance;
+        public bool isStopped;
+        Vector3 target;
+        bool hasPath;
+
+        public Vector3 velocity { get; private set; }
+
+        public Vector3 destination
+        {
+            get => hasPath ? target : transform.position;
+            set => SetDestination(value);
+        }
+
+        public bool SetDestination(Vector3 target)
+        {
+            this.target = target;
+            hasPath = true;
+            return true;
+        }
+
+        void Update()
+        {
+            velocity = Vector3.zero;
+            if (!hasPath || isStopped)
+            {
+                return;
+            }
+            Vector3 delta = target - transform.position;
+            delta.y = 0;
+            float dist = delta.magnitude;
+            if (dist <= stoppingDistance || dist < 1e-4f)
+            {
+                return;
+            }
+            Vector3 dir = delta / dist;
+            transform.position += dir * Mathf.Min(speed * Time.deltaTime, dist - stoppingDistance);
+            velocity = dir * speed;
+            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir), angularSpeed * Time.deltaTime);
+        }
+    }
+}
