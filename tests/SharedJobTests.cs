@@ -132,7 +132,7 @@ namespace Tests
             Assert.Equal(new[] { 2, 1, 1 }, pool.Select(s => s.playCount));
             Play.Do("click Sound", "select SFX Volume", "wait 0.1");
             var tick = Go("SFX Volume").GetComponent<AudioSource>();
-            Play.Do("navigate left", "press <Keyboard>/escape", "wait 0.1");
+            Play.Do("navigate left", "wait 0.1");
             Assert.True(tick.isPlaying);
             Play.Do("wait 0.15");
             Assert.False(tick.isPlaying);

@@ -226,9 +226,8 @@ namespace Tests
             Hit(e);
             Assert.Equal(0, e.Stats.currentHealth);
             Assert.Equal(EnemyStates.Death, e.State);
-            Play.Do("wait 0.05");
-            Assert.InRange(e.transform.localScale.x, 0, 0.9f);
-            Play.Do("wait 0.1");
+            Assert.InRange(e.transform.localScale.x, 0.01f, 0.9f);
+            Play.Do("wait 0.15");
             Assert.True(!e);
         }
 

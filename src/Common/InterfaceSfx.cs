@@ -55,7 +55,7 @@ namespace Common
 
             if (audioSource.isPlaying)
             {
-                stopTimer -= Time.deltaTime;
+                stopTimer -= Time.unscaledDeltaTime;
 
                 if (stopTimer <= 0)
                 {

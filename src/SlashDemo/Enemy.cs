@@ -257,10 +257,10 @@ namespace SlashDemo
             dir.Normalize();
             debugDir = dir;
             DamageEvent?.Invoke(amount, origin);
-            stats.ApplyDamage(amount);
             // Any running transform tween is finished first, so repeated hits never stack
             // knockback tweens on top of each other.
             transform.DOComplete();
+            stats.ApplyDamage(amount);
             // Knockback is flat because dir.y was zeroed; it moves the enemy pushBackForce units
             // away from the hit origin in 0.1 seconds.
             transform.DOMove(transform.position + dir * pushBackForce, 0.1f);

@@ -41,6 +41,7 @@ namespace Common.SettingsUI
             if (fieldInfo == null || fieldInfo.FieldType != typeof(bool))
             {
                 Debug.LogError("Field " + fieldName + " not found or not a bool on " + settings.GetType().Name);
+                fieldInfo = null;
                 enabled = false;
                 return;
             }
