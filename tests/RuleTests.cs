@@ -96,7 +96,7 @@ namespace Tests
                 Assert.Equal("No Such Field", row.GetComponentInChildren<TextMeshProUGUI>().text);
                 Assert.Equal(1f, row.GetComponent<Slider>().value);
                 Play.Do("press <Keyboard>/1", "wait 0.1");
-                Assert.False(Play.One<Toggle>().isOn);
+                Assert.False(Play.All<Toggle>().First(t => t.name == "swordSwingSoundToggle").isOn);
                 Assert.Contains("[Error] Field noSuchField not found or not a bool on SlashSettings", log.ToString());
                 Assert.Contains("[Error] Field moveSpeed not found or not a bool on SlashSettings", log.ToString());
                 Assert.Contains("[Error] Field noSuchField not found on SlashSettings", log.ToString());
