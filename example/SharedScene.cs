@@ -236,13 +236,13 @@ namespace Example
             var win = Ui("Window", menu.transform, 960, 540, 1100, 900);
             var secs = Ui("Sections", win.transform, 960, 560, 1000, 700);
             var tabs = Ui("Tabs", secs.transform, 960, 940, 1000, 60);
-            var prev = Add<Image>(Ui("PrevPrompt", tabs.transform, 440, 940, 40, 40));
+            var prev = Add<Image>(Ui("PrevPrompt", tabs.transform, 440, 940, 40, 40), "sprite", Icon("Key " + PartName("ChangeSection", false, 0)));
             var tab = Ui("Tab", tabs.transform, 960, 940, 160, 40);
             Add<Image>(tab);
             Add<Button>(tab);
             Add<InterfaceSfx>(tab, Sfx);
             Text(tab.transform, "Label", 960, 940, 150);
-            var next = Add<Image>(Ui("NextPrompt", tabs.transform, 1480, 940, 40, 40));
+            var next = Add<Image>(Ui("NextPrompt", tabs.transform, 1480, 940, 40, 40), "sprite", Icon("Key " + PartName("ChangeSection", false, 1)));
             GameObject first = null;
             foreach (var (name, rows) in sections)
             {
@@ -261,7 +261,7 @@ namespace Example
             Add<PresetSettings>(presets, "buttonTemplate", pt.transform);
             Add<SettingsSections>(secs, "sectionButtonTemplate", tab.transform, "buttonContainer", tabs.transform,
                 "changeSectionInput", Ref("ChangeSection"), "sectionSwitchPrompts", new[] { prev, next }, "presetsContainer", presets.transform,
-                "keyboardSprites", new[] { Icon("Key " + PartName("ChangeSection", false, 0)), Icon("Key " + PartName("ChangeSection", false, 1)) },
+                "keyboardSprites", new[] { prev.sprite, next.sprite },
                 "gamepadSprites", new[] { Icon("Pad " + PartName("ChangeSection", true, 0)), Icon("Pad " + PartName("ChangeSection", true, 1)) });
             Add<SettingsUI>(menu, "firstSelectable", first, "mainWindow", win.transform, "toggleInput", Ref("Pause"), "cancelInput", Ref("Cancel"));
             Add<CanvasGroup>(menu);

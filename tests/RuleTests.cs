@@ -122,6 +122,18 @@ namespace Tests
             Assert.Equal("Shoulders", Name("ChangeSection", Gamepad.current));
         }
 
+        [Fact] // Jobs 1/5/7: an enemy's attack dash does not cut off the hero's dodge, which would leave the hero unable to walk
+        public void EnemyDashLeavesHeroDodgeAlone()
+        {
+            Play.Load(0);
+            var hero = Play.One<PlayerController>();
+            Play.Do("mouse 960 1000", "wait 4.5");
+            for (int i = 0; i < 3; i++)
+                Play.Do("press <Keyboard>/space", "wait 0.05", "release <Keyboard>/space", "wait 0.3");
+            Play.Do("wait 1");
+            Assert.False(Play.Field<bool>(hero, "isDashing"));
+        }
+
         [Fact] // Host: each kind of bad command returns false and prints one `error: ...` line; the next command still works
         public void BadCommandPrintsOneErrorAndLoopGoesOn()
         {

@@ -223,19 +223,19 @@ namespace SlashDemo
         }
 
         /// <summary>
-        /// Id 12 is shared by every enemy, so each new dash stops any dash still running, including
-        /// another enemy's.
+        /// Id 13 is shared by every enemy, so each new dash stops any dash still running, including
+        /// another enemy's, but not the player's dash tween (id 12).
         /// </summary>
         private void Dash()
         {
             dashProgress = 0f;
             isDashing = true;
             characterController.Move(Vector3.zero);
-            DOTween.Kill(12);
+            DOTween.Kill(13);
             DOVirtual.Float(0, attackForwardDash, 0.2f, CharControllerDash).OnComplete(() =>
             {
                 isDashing = false;
-            }).SetId(12);
+            }).SetId(13);
         }
 
         /// <summary>
