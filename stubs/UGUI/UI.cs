@@ -24,7 +24,7 @@ namespace UnityEngine.UI
         public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
     }
 
-    public class Selectable : MonoBehaviour, IMoveHandler, IPointerDownHandler
+    public class Selectable : MonoBehaviour, IMoveHandler, IPointerDownHandler, ISelectHandler, IDeselectHandler
     {
         [field: SerializeField] public bool interactable { get; set; } = true;
         [field: SerializeField] public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
@@ -102,6 +102,10 @@ namespace UnityEngine.UI
             if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current)
                 EventSystem.current.SetSelected(gameObject, eventData);
         }
+
+        // A selectable is its own select handler, so a click on it deselects whatever else was selected.
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable, ISubmitHandler, IPointerClickHandler

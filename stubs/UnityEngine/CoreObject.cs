@@ -44,7 +44,7 @@ namespace UnityEngine
 
         public static bool operator ==(Object x, Object y)
         {
-            if ((object)x == null || (object)y == null) return !Alive(x) && !Alive(y);
+            if (!Alive(x) || !Alive(y)) return !Alive(x) && !Alive(y);
             return ReferenceEquals(x, y);
         }
 
