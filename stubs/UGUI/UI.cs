@@ -77,12 +77,6 @@ namespace UnityEngine.UI
 
         protected bool Usable => isActiveAndEnabled && IsInteractable();
 
-        public void Select()
-        {
-            if (EventSystem.current && !EventSystem.current.alreadySelecting)
-                EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
         public virtual void OnMove(AxisEventData eventData)
         {
             var next = eventData.moveDir switch

@@ -6,17 +6,8 @@ namespace UnityEngine.AI
         public float speed = 3.5f;
         public float angularSpeed = 120f;
         public float stoppingDistance;
-        public bool isStopped;
         Vector3 target;
         bool hasPath;
-
-        public Vector3 velocity { get; private set; }
-
-        public Vector3 destination
-        {
-            get => hasPath ? target : transform.position;
-            set => SetDestination(value);
-        }
 
         public bool SetDestination(Vector3 target)
         {
@@ -27,8 +18,7 @@ namespace UnityEngine.AI
 
         void Update()
         {
-            velocity = Vector3.zero;
-            if (!hasPath || isStopped)
+            if (!hasPath)
             {
                 return;
             }
@@ -41,7 +31,6 @@ namespace UnityEngine.AI
             }
             Vector3 dir = delta / dist;
             transform.position += dir * Mathf.Min(speed * Time.deltaTime, dist - stoppingDistance);
-            velocity = dir * speed;
             transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir), angularSpeed * Time.deltaTime);
         }
     }

@@ -212,7 +212,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.Error.WriteLine("[Log] " + message);
 
         public static void LogWarning(object message) => Console.Error.WriteLine("[Warning] " + message);
 

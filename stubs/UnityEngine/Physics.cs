@@ -103,15 +103,7 @@ namespace UnityEngine
             float falloff = explosionRadius > 0 ? 1 - dist / explosionRadius : 1;
             Vector3 dir = (p - (explosionPosition - Vector3.up * upwardsModifier)).normalized;
             Vector3 dv = dir * (explosionForce * falloff);
-            if (mode == ForceMode.Force || mode == ForceMode.Impulse)
-            {
-                dv /= mass;
-            }
-            if (mode == ForceMode.Force || mode == ForceMode.Acceleration)
-            {
-                dv *= EngineHost.FrameTime;
-            }
-            velocity += dv;
+            velocity += mode == ForceMode.Impulse ? dv / mass : dv;
         }
     }
 
