@@ -115,8 +115,6 @@ namespace Example
 
         static Navigation NoNav => new Navigation { mode = Navigation.Mode.None };
 
-        static AudioSource[] pool;
-
         // EventSystem, managers, input, sound pool, scene loader, HUD prompts and health bars.
         public static Transform Systems(GameSettings data)
         {
@@ -127,7 +125,7 @@ namespace Example
                 "rumbleOnEnemyDeath", new Vector3(0.8f, 1f, 0.3f), "rumbleOnPlayerAction", new Vector3(0.1f, 0.2f, 0.1f));
             Add<PlayerInput>(Go("PlayerInput"), "actions", Controls);
             var am = Go("AudioManager");
-            pool = Enumerable.Range(1, 3).Select(i => Add<AudioSource>(Go("SFX " + i, am.transform))).ToArray();
+            var pool = Enumerable.Range(1, 3).Select(i => Add<AudioSource>(Go("SFX " + i, am.transform))).ToArray();
             Add<AudioManager>(am, "sfxSources", pool);
 
             var loader = Go("SceneLoader");
