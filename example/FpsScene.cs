@@ -43,7 +43,7 @@ namespace Example
             Model(decal, new Color(0.1f, 0.1f, 0.1f));
             Add<ParticleCollision>(muzzle, "collisionDamage", 1f, "explosiveRadius", 5f, "explosiveForce", 12f, "explosionMask", 1 << 7,
                 "impulseSource", impulse, "groundMask", 1 | 1 << 3, "decalPrefab", decal);
-            Add<ParticleSfx>(muzzle, "emitSound", Sound("Beam Fire"), "collisionSound", Sound("Beam Hit"), "loopSound", Sound("Beam Loop"));
+            Add<ParticleSfx>(muzzle, "collisionSound", Sound("Beam Hit"));
             Add<ProjectileController>(cannon, "particleProjectile", projectile, "projectileCannonTransform", barrel.transform,
                 "timeToCharge", data.timeToCharge);
 

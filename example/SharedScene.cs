@@ -270,7 +270,7 @@ namespace Example
             if (spec == "#curves")
                 return Curves(sec, data, y);
             var p = spec.Split(':');
-            var title = spec == "#sfx" ? "SFX" : spec == "#volume" ? "SFX Volume" : "";
+            var title = spec == "#sfx" ? "SFX" : spec == "#volume" ? "Slider" : "";
             var row = Ui(title != "" ? title : p[0], sec, 960, y, 1000, 44);
             first ??= row;
             Add<InterfaceSfx>(row, Sfx);

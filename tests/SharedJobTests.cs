@@ -122,16 +122,18 @@ namespace Tests
         {
             Play.Load(1);
             var pool = Play.Field<AudioSource[]>(AudioManager.instance, "sfxSources");
-            Assert.Equal("Beam Fire", pool[0].resource?.name);
+            Assert.DoesNotContain(pool, s => s.isPlaying);
             Play.Do("press <Mouse>/leftButton", "wait 0.1", "release <Mouse>/leftButton");
-            Assert.Equal("Beam Hit", pool[1].resource?.name);
+            Assert.Equal("Beam Hit", pool[0].resource?.name);
+            Play.All<Enemy>()[1].TakeDamage(5, Vector3.zero);
+            Assert.Equal("Enemy Death", pool[1].resource?.name);
             Menu();
             Assert.Equal("UI Select", pool[2].resource?.name);
             Play.Do("submit");
             Assert.Equal("UI Submit", pool[0].resource?.name);
             Assert.Equal(new[] { 2, 1, 1 }, pool.Select(s => s.playCount));
-            Play.Do("click Sound", "select SFX Volume", "wait 0.1");
-            var tick = Go("SFX Volume").GetComponent<AudioSource>();
+            Play.Do("click Sound", "select Slider", "wait 0.1");
+            var tick = Go("Slider").GetComponent<AudioSource>();
             Play.Do("navigate left", "wait 0.1");
             Assert.True(tick.isPlaying);
             Play.Do("wait 0.15");
