@@ -107,7 +107,7 @@ namespace Tests
             }
         }
 
-        [Fact] // Jobs 13/14: GetBindingNameForDevice gives a composite's name, a control's name, or null when the scheme has no binding
+        [Fact] // Jobs 13/14: GetBindingNameForDevice gives a composite's name or a control's name for the device's scheme
         public void BindingNamesForDevice()
         {
             Play.Load(0);
@@ -115,7 +115,7 @@ namespace Tests
             string Name(string action, InputDevice d) => InputManager.GetBindingNameForDevice(actions.FindAction(action), d);
             Assert.Equal("WASD", Name("Move", Keyboard.current));
             Assert.Equal("Left Stick", Name("Move", Gamepad.current));
-            Assert.Null(Name("Look", Keyboard.current));
+            Assert.Equal("Delta", Name("Look", Mouse.current));
             Assert.Equal("Right Stick", Name("Look", Gamepad.current));
             Assert.Equal("Left Button", Name("Attack", Mouse.current));
             Assert.Equal("Keys", Name("ChangeSection", Keyboard.current));

@@ -75,10 +75,13 @@ namespace Tests
             var attack = labels[2];
             var icon = attack.transform.parent.GetChild(0).GetComponent<Image>();
             Assert.Equal("Key Left Button", icon.sprite.name);
-            Assert.Equal("Key WASD", labels[0].transform.parent.GetChild(0).GetComponent<Image>().sprite.name);
+            Image Icon(int line) => labels[line].transform.parent.GetChild(0).GetComponent<Image>();
+            Assert.Equal("Key WASD", Icon(0).sprite.name);
+            Assert.Equal(("Key Delta", 1f), (Icon(1).sprite.name, Icon(1).transform.localScale.x));
             Play.Do("press <Gamepad>/leftStickPress", "wait 0.3");
             Assert.Equal("Pad Button West", icon.sprite.name);
-            Assert.Equal("Pad Left Stick", labels[0].transform.parent.GetChild(0).GetComponent<Image>().sprite.name);
+            Assert.Equal("Pad Left Stick", Icon(0).sprite.name);
+            Assert.Equal("Pad Right Stick", Icon(1).sprite.name);
             Play.Do("press <Gamepad>/buttonWest", "wait 0.3");
             Assert.Equal(1f, icon.color.a, 2);
             Assert.Equal(1f, attack.color.a, 2);

@@ -87,6 +87,10 @@ namespace Tests
             Assert.True(P.transform.forward.z > 0.99f, P.transform.forward.ToString());
             Play.Do("stick <Gamepad>/rightStick -1 0", "wait 0.3");
             Assert.True(P.transform.forward.x < -0.99f, P.transform.forward.ToString());
+            Data.rotateTowardsMovement = false;
+            Aim(Pos + new Vector3(0, 0, 5));
+            Play.Do("wait 0.3");
+            Assert.True(P.transform.forward.z > 0.99f, P.transform.forward.ToString());
         }
 
         [Fact] // Job 3: preview marker, lock held (marker, sound, zoom, group weight, facing), release clears

@@ -59,7 +59,7 @@ namespace UnityEngine.InputSystem
     {
         public static Mouse current { get; } = new Mouse();
 
-        Mouse() : base("Mouse", "leftButton rightButton middleButton", "position")
+        Mouse() : base("Mouse", "leftButton rightButton middleButton", "position delta")
         {
         }
     }
@@ -128,6 +128,7 @@ namespace UnityEngine.InputSystem
     public static class InputHost
     {
         static readonly List<(InputControl control, Vector2 value)> queue = new();
+        static Vector2 pointer;
         static readonly HashSet<InputControl> pressedThisFrame = new();
         internal static readonly List<InputAction> enabled = new();
         internal static readonly List<InputAction> pendingCheck = new();
@@ -144,7 +145,12 @@ namespace UnityEngine.InputSystem
         public static void Press(string controlPath) => Enqueue(controlPath, false, new Vector2(1, 0));
         public static void Release(string controlPath) => Enqueue(controlPath, false, Vector2.zero);
         public static void Stick(string controlPath, float x, float y) => Enqueue(controlPath, true, new Vector2(x, y));
-        public static void MouseMove(float x, float y) => Stick("<Mouse>/position", x, y);
+        // The pointer's movement since the last move; it falls back to zero a frame later.
+        public static void MouseMove(float x, float y)
+        {
+            Stick("<Mouse>/delta", x - pointer.x, y - pointer.y);
+            Stick("<Mouse>/position", pointer.x = x, pointer.y = y);
+        }
 
         public static bool WasPressedThisFrame(string controlPath)
         {
@@ -174,6 +180,12 @@ namespace UnityEngine.InputSystem
         static void Apply()
         {
             pressedThisFrame.Clear();
+            var delta = Mouse.current.controls["delta"];
+            if (delta.value != Vector2.zero)
+            {
+                delta.value = Vector2.zero;
+                pendingCheck.AddRange(enabled.Where(a => a.Uses(delta)));
+            }
             var pending = pendingCheck.ToArray();
             pendingCheck.Clear();
             foreach (var a in pending)
@@ -210,6 +222,7 @@ namespace UnityEngine.InputSystem
         static void Clear()
         {
             queue.Clear();
+            pointer = Vector2.zero;
             pressedThisFrame.Clear();
             pendingCheck.Clear();
             InputSystem.listeners.Clear();
