@@ -43,7 +43,7 @@ namespace Tests
             for (int i = 0; i < 10 && e && e.Stats.currentHealth > 0; i++) Hit(e);
         }
 
-        [Fact] // Job 1: camera-relative movement, acceleration, easing out
+        [Fact] // Job 1: camera-relative movement, acceleration, easing out, knockback adds to walking
         public void MoveHero()
         {
             Play.Load(0);
@@ -70,6 +70,11 @@ namespace Tests
             var start = Pos;
             Play.Do("press <Keyboard>/w", "wait 0.3", "release <Keyboard>/w");
             Assert.True(Pos.x - start.x > 0.5f && Mathf.Abs(Pos.z - start.z) < 0.2f, $"{start} {Pos}");
+            Play.Do("press <Keyboard>/w", "wait 0.5");
+            var walking = Pos;
+            P.TakeDamage(0, Pos - Vector3.forward);
+            Play.Do("wait 0.3", "release <Keyboard>/w");
+            Assert.True(Pos.x - walking.x > 2.2f && Mathf.Abs(Pos.z - walking.z - 3) < 0.01f, $"{walking} {Pos}");
         }
 
         [Fact] // Job 2: face the mouse point (not too close), the movement, or the right stick
@@ -93,7 +98,7 @@ namespace Tests
             Assert.True(P.transform.forward.z > 0.99f, P.transform.forward.ToString());
         }
 
-        [Fact] // Job 3: preview marker, lock held (marker, sound, zoom, group weight, facing), release clears
+        [Fact] // Job 3: preview marker, lock held (marker, sound, zoom, group weight, facing), release clears, a re-lock inside the hiding fade keeps the marker
         public void LockOn()
         {
             Play.Load(0);
@@ -115,6 +120,10 @@ namespace Tests
             Assert.Equal(1, Go("LockMarkers").GetComponent<AudioSource>().playCount);
             Play.Do("release <Mouse>/rightButton", "wait 0.3");
             Assert.True(mark.alpha == 0 && !zoom.activeSelf && group.Weight < 0.05f && !Play.Field<Transform>(P, "lockedEnemy"));
+            Play.Do("press <Gamepad>/leftTrigger", "stick <Gamepad>/rightStick 0 1", "wait 0.2");
+            Assert.Equal((E(1).transform, 1f), (Play.Field<Transform>(P, "lockedEnemy"), mark.alpha));
+            Play.Do("stick <Gamepad>/rightStick 0 -1", "wait 0.03", "stick <Gamepad>/rightStick 0 1", "wait 0.3");
+            Assert.Equal((E(1).transform, 1f), (Play.Field<Transform>(P, "lockedEnemy"), mark.alpha));
         }
 
         [Fact] // Job 4: sweep hits each enemy once, forward dash, alternating sides, Attack trigger, cooldown
@@ -177,6 +186,8 @@ namespace Tests
             Kill(near);
             for (int i = 0; i < 100 && Play.All<Mask>().FirstOrDefault(m => !m.GetComponent<Enemy>()) is { } mask; i++)
             {
+                // The camera follows the hero, as the game's camera rig does, so the aim stays on screen.
+                Camera.main.transform.position = Pos + new Vector3(0, 20, -14);
                 Aim(mask.transform.position);
                 Play.Do("press <Keyboard>/space", "wait 0.05", "release <Keyboard>/space", "wait 0.05");
             }

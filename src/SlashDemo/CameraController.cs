@@ -48,12 +48,6 @@ namespace SlashDemo
                 lockedCameraComposer.CameraDistance = data.lockCameraDistance;
             }
 
-            // With no impulse listeners under this object, the camera-mode switch below is skipped
-            // as well, not only the shake toggle.
-            if (impulseListeners.Length == 0)
-            {
-                return;
-            }
             foreach (var listener in impulseListeners)
             {
                 listener.enabled = data.cameraShake;

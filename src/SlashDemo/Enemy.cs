@@ -223,19 +223,19 @@ namespace SlashDemo
         }
 
         /// <summary>
-        /// Id 13 is shared by every enemy, so each new dash stops any dash still running, including
-        /// another enemy's, but not the player's dash tween (id 12).
+        /// The dash tween's id is this enemy, so a new dash stops only this enemy's running dash,
+        /// not another enemy's or the player's dash tween (id 12).
         /// </summary>
         private void Dash()
         {
             dashProgress = 0f;
             isDashing = true;
             characterController.Move(Vector3.zero);
-            DOTween.Kill(13);
+            DOTween.Kill(this);
             DOVirtual.Float(0, attackForwardDash, 0.2f, CharControllerDash).OnComplete(() =>
             {
                 isDashing = false;
-            }).SetId(13);
+            }).SetId(this);
         }
 
         /// <summary>

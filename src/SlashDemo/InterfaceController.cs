@@ -90,6 +90,8 @@ namespace SlashDemo
         {
             if (activate)
             {
+                // A hiding fade still running would otherwise take the alpha back to zero.
+                lockGroup.DOKill();
                 lockGroup.alpha = 1f;
                 lockRect.localScale = Vector3.one;
                 // From makes the marker shrink from 4x down to the normal scale set on the line

@@ -448,8 +448,8 @@ namespace SlashDemo
         public event System.Action<float, Vector3> DamageEvent;
         
         /// <summary>
-        /// Always pushes the player 3 units away from origin on the ground plane in 0.1 s, but
-        /// health drops only as a Ghost.
+        /// Always pushes the player 3 units away from origin on the ground plane in 0.1 s, through
+        /// the character controller so walking still adds up, but health drops only as a Ghost.
         /// </summary>
         public void TakeDamage(float amount, Vector3 origin)
         {
@@ -469,7 +469,12 @@ namespace SlashDemo
             // Finishes any running knockback first so a new hit starts from where the last one
             // ends.
             transform.DOComplete();
-            transform.DOMove(transform.position + knockdirection * 3, 0.1f);
+            float knockProgress = 0;
+            DOVirtual.Float(0, 3, 0.1f, amount =>
+            {
+                characterController.Move(knockdirection * (amount - knockProgress));
+                knockProgress = amount;
+            }).SetTarget(transform);
         }
 
         public void GetMask()
