@@ -68,7 +68,7 @@ namespace Tests
             Assert.True(data.enemyHitParticle);
         }
 
-        [Fact] // Jobs 19/20: an activator naming a missing or non-bool field, or a binder naming a missing field, logs, disables itself, leaves its object
+        [Fact] // Jobs 19/20: an activator naming a missing or non-bool field, or a binder naming a missing field, logs, disables itself, leaves its object; an unbound row ignores left and right
         public void MisnamedFieldsDisableActivatorAndBinder()
         {
             Play.Load(0);
@@ -100,6 +100,8 @@ namespace Tests
                 Assert.Contains("[Error] Field noSuchField not found or not a bool on SlashSettings", log.ToString());
                 Assert.Contains("[Error] Field moveSpeed not found or not a bool on SlashSettings", log.ToString());
                 Assert.Contains("[Error] Field noSuchField not found on SlashSettings", log.ToString());
+                Set(row.AddComponent<SettingsBinder>(), "settings", GlobalManager.instance.data);
+                Play.Do("wait 0.1", "select Slider", "navigate left");
             }
             finally
             {

@@ -28,7 +28,7 @@ namespace Tests
         static float Sfx => Play.Field<AudioMixer>(SceneLoader.instance, "audioMixer").GetFloat("SFX", out var db) ? db : float.NaN;
         static void Menu() => Play.Do("press <Keyboard>/escape", "wait 0.3", "release <Keyboard>/escape");
 
-        [Fact] // Job 13: device tracking, cursor, change event; gamepad rumble on damage and death, then off
+        [Fact] // Job 13: device tracking, cursor, change event; gamepad rumble on damage and death, then off, also when a switch to the keyboard cuts one short
         public void DeviceTrackingAndRumble()
         {
             Play.Load(1);
@@ -52,6 +52,8 @@ namespace Tests
                 Assert.Equal((0.8f, 1f), Motors);
                 Play.Do("wait 0.35");
                 Assert.Equal((0f, 0f), Motors);
+                targets[0].TakeDamage(1, Vector3.zero);
+                Assert.Equal((0.3f, 0.5f), Motors);
                 Play.Do("press <Keyboard>/w", "wait 0.05");
                 Assert.True(InputManager.UsingKeyboardAndMouse);
                 Assert.True(Cursor.visible);
@@ -65,10 +67,13 @@ namespace Tests
             }
         }
 
-        [Fact] // Job 14: a prompt line per bound action, device icons that swap, full alpha and pop while pressed
+        [Fact] // Job 14: a prompt line per bound action, device icons that swap, full alpha and pop while pressed, also after the display is re-enabled
         public void ControlPrompts()
         {
             Play.Load(0);
+            var display = Play.One<InputDisplay>().gameObject;
+            display.SetActive(false);
+            display.SetActive(true);
             Play.Do("press <Keyboard>/w", "wait 0.5", "release <Keyboard>/w", "wait 0.5");
             var labels = Play.One<InputDisplay>().GetComponentsInChildren<TextMeshProUGUI>();
             Assert.Equal(new[] { "Move", "Look", "Attack", "Lock", "Interact", "Dodge" }, labels.Select(l => l.text));
@@ -94,7 +99,7 @@ namespace Tests
             Assert.Equal("Key Left Button", icon.sprite.name);
         }
 
-        [Fact] // Job 15: fade and SFX fade, next scene (presses while loading ignored), wrap, restart, loader survives
+        [Fact] // Job 15: fade and SFX fade, next scene (presses while loading ignored), wrap, restart, loader survives, one triggered event a press after the round trip
         public void SceneSwitching()
         {
             Play.Load(0);
@@ -113,6 +118,12 @@ namespace Tests
             Play.Do("release <Keyboard>/n", "wait 0.05", "press <Keyboard>/n", "wait 1");
             var hero = Play.One<PlayerController>();
             Assert.NotNull(hero);
+            int dodges = 0;
+            Action<InputAction, bool> count = (action, down) => dodges += action.name == "Dodge" && down ? 1 : 0;
+            InputManager.ActionTriggeredEvent += count;
+            Play.Do("press <Keyboard>/space", "wait 0.05", "release <Keyboard>/space");
+            InputManager.ActionTriggeredEvent -= count;
+            Assert.Equal(1, dodges);
             Play.Do("press <Keyboard>/r", "wait 1");
             Assert.True(hero == null);
             Assert.NotNull(Play.One<PlayerController>());
@@ -144,7 +155,7 @@ namespace Tests
             Assert.Equal(1, tick.playCount);
         }
 
-        [Fact] // Job 17: pause menu freezes time, shows menu, frees cursor, blocks input, selects; closing restores
+        [Fact] // Job 17: pause menu freezes time, shows menu, frees cursor, blocks input, selects; closing restores; a menu with only its toggle input opens fully
         public void PauseMenu()
         {
             Play.Load(0);
@@ -174,12 +185,18 @@ namespace Tests
             Assert.False(ui.isPaused);
             Play.Do("press <Keyboard>/escape", "wait 0.1");
             Assert.True(ui.isPaused);
+            Play.Load(0);
+            typeof(SettingsUI).GetField("cancelInput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Play.One<SettingsUI>(), null);
+            Play.Do("press <Gamepad>/start", "wait 0.1", "release <Gamepad>/start");
+            Assert.Equal("moveSpeed", Selected);
         }
 
-        [Fact] // Job 18: tabs named after sections, ChangeSection wraps, tab click, active tab grows, navigation, prompts follow device
+        [Fact] // Job 18: tabs named after sections, ChangeSection wraps, tab click, active tab grows, navigation, prompts follow device, also after the menu is re-enabled
         public void MenuSections()
         {
             Play.Load(0);
+            Go("SettingsMenu").SetActive(false);
+            Go("SettingsMenu").SetActive(true);
             Play.Do("press <Keyboard>/w", "wait 0.05", "release <Keyboard>/w");
             Menu();
             var tabs = Go("Tabs").GetComponentsInChildren<Button>();
@@ -251,7 +268,7 @@ namespace Tests
             Assert.True(trail.activeSelf);
         }
 
-        [Fact] // Job 21: a button per preset; key 1 or a click copies it into the settings, refreshes rows/activators/curves, title when closed
+        [Fact] // Job 21: a button per preset; key 1 or a click copies it into the settings, refreshes rows/activators/curves, title when closed; a key past the last preset leaves the closed menu non-interactable
         public void Presets()
         {
             Play.Load(0);
@@ -269,6 +286,8 @@ namespace Tests
             Assert.False(Go("Trail").activeSelf);
             Assert.Equal("Curve Linear", Sprite("AccelPreview"));
             Assert.Contains(GUI.Labels, l => l.text == "RAW" && l.alpha > 0.5f);
+            Play.Do("press <Keyboard>/3", "wait 0.05");
+            Assert.False(Go("SettingsMenu").GetComponent<CanvasGroup>().interactable);
             Play.Do("wait 2", "release <Keyboard>/escape");
             Menu();
             Play.Do("click Juicy", "wait 0.5");
@@ -306,7 +325,7 @@ namespace Tests
             Assert.Equal(0f, Sfx);
         }
 
-        [Fact] // Job 24: a press fires the projectile and the action event (rumble); holding charges; early release cancels
+        [Fact] // Job 24: a press fires the projectile and the action event (rumble); holding charges; early release cancels; a re-enabled cannon fires once a press
         public void FireAndCharge()
         {
             Play.Load(1);
@@ -325,6 +344,10 @@ namespace Tests
             Assert.True(Charging());
             Play.Do("release <Gamepad>/rightTrigger", "wait 0.05");
             Assert.False(Charging());
+            pc.enabled = false;
+            pc.enabled = true;
+            Play.Do("press <Gamepad>/rightTrigger", "wait 0.05");
+            Assert.Equal(3, ps.playCount);
         }
 
         [Fact] // Job 25: a hit damages and knocks back the target, shakes, plays the impact sound, explodes, leaves a ground decal

@@ -283,7 +283,7 @@ namespace Tests
             Assert.True(Mathf.Abs(death.y - 1) < 0.01f && Flat(death, at) < 2, $"{death} {at}");
         }
 
-        [Fact] // Job 10: a bar per Stats over its target, hidden until hit, fill and trail shrink, fade, hidden by setting, removed on death
+        [Fact] // Job 10: a bar per Stats over its target, hidden until hit, fill and trail shrink, fade, hidden by setting, removed on death, shown again back in front of the camera
         public void HealthBars()
         {
             Play.Load(0);
@@ -309,6 +309,13 @@ namespace Tests
             Assert.True(trail.sizeDelta.x > 90);
             Play.Do("wait 0.5");
             Assert.Equal(200 / 3f, trail.sizeDelta.x, 1);
+            var view = Camera.main.transform.rotation;
+            Camera.main.transform.rotation = Quaternion.Euler(0, 180, 0);
+            Play.Do("wait 0.05");
+            Assert.Equal(0, bar.GetComponent<CanvasGroup>().alpha);
+            Camera.main.transform.rotation = view;
+            Play.Do("wait 0.05");
+            Assert.Equal(1, bar.GetComponent<CanvasGroup>().alpha);
             Play.Do("wait 2");
             Assert.Equal(0, bar.GetComponent<CanvasGroup>().alpha);
             var all = Go("HealthBars").GetComponent<CanvasGroup>();
@@ -346,7 +353,7 @@ namespace Tests
             Assert.All(Play.All<CinemachineImpulseListener>(), l => Assert.True(l.enabled));
         }
 
-        [Fact] // Job 12: hit stop for hitStopInterval of real time, impulse along the hit, impulse on action when shakeOnAction
+        [Fact] // Job 12: hit stop for hitStopInterval of real time, impulse along the hit, impulse on action when shakeOnAction, a scene load during a freeze restores time
         public void HitStopAndShake()
         {
             Play.Load(0);
@@ -370,6 +377,12 @@ namespace Tests
             while (Time.timeScale == 0 && Time.unscaledTime < frozen + 1) Play.Do("wait 0.016");
             Assert.Equal(1, Time.timeScale);
             Assert.Equal(0.05f, Time.unscaledTime - frozen, 2);
+            Play.Do("wait 0.2");
+            P.TakeDamage(0, Pos + Vector3.forward);
+            Assert.Equal(0, Time.timeScale);
+            UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(0, UnityEngine.SceneManagement.LoadSceneMode.Single);
+            Play.Do("wait 0.1");
+            Assert.Equal(1, Time.timeScale);
         }
     }
 }

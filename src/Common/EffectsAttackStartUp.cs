@@ -74,6 +74,10 @@ namespace Common
         
         private void OnDestroy()
         {
+            if (enemy != null)
+            {
+                enemy.AttackStartUp -= OnAttackStartUpEvent;
+            }
             // Tweens are keyed by their target, so the material tweens must be killed one by one
             // as well as the transform's.
             DOTween.Kill(transform);

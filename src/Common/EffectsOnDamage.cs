@@ -140,6 +140,10 @@ namespace Common
         
         private void OnDestroy()
         {
+            if (damageable != null)
+            {
+                damageable.DamageEvent -= DamageableOnDamageEvent;
+            }
             DOTween.Kill(transform);
             foreach (var r in allRenderers)
             {

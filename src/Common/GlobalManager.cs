@@ -131,6 +131,8 @@ namespace Common
         private void OnDestroy()
         {
             StopAllCoroutines();
+            // A hit stop cut short here would leave time frozen, so the stored scale comes back.
+            if (hitStopActive) Time.timeScale = storedTimeScale;
             // KillAll stops every tween in the game, not only the ones this object started.
             DOTween.KillAll();
             if (damageables.Length == 0) return;

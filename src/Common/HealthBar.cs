@@ -27,6 +27,7 @@ namespace Common
         private Coroutine fadeCoroutine;
         
         private bool isVisible;
+        private bool behindCamera;
 
         private void Start()
         {
@@ -64,8 +65,16 @@ namespace Common
                 {
                     canvasGroup.alpha = 0;
                 }
+                behindCamera = true;
                 return;
             }
+
+            // Back in front of the camera, the bar shows again if it was showing before.
+            if (behindCamera && canvasGroup)
+            {
+                canvasGroup.alpha = isVisible || !fadeWhenIdle ? 1 : 0;
+            }
+            behindCamera = false;
 
             // Screen coordinates are used directly, so the bar expects a screen-space canvas.
             transform.position = screenPos;

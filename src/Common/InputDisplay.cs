@@ -23,7 +23,7 @@ namespace Common
         InputDevice currentDevice;
         int bindingCount = 0;
         
-        void Awake()
+        void OnEnable()
         {
             InputManager.BindEvent += BindEvent;
             InputManager.InputDeviceChangedEvent += OnDeviceChanged;
@@ -206,8 +206,14 @@ namespace Common
 
         void OnDestroy()
         {
-            // Kills every DOTween tween in the game, not only this display's tweens.
-            DOTween.KillAll();
+            // Kills only this display's tweens, so fades elsewhere still finish.
+            foreach (var entry in entries.Values)
+            {
+                entry.root.transform.DOKill();
+                entry.icon.DOKill();
+                entry.icon.transform.DOKill();
+                entry.label.DOKill();
+            }
             Unsubscribe();
         }
         

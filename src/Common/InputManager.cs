@@ -18,9 +18,9 @@ namespace Common
         public static event Action<InputDevice> InputDeviceChangedEvent;
         /// <summary>
         /// Static, so bindings outlive any single InputManager and are keyed by action name;
-        /// rebinding a name replaces the stored entry but not the earlier callbacks.
+        /// rebinding a name detaches the earlier callbacks and replaces the stored entry.
         /// </summary>
-        static readonly Dictionary<string, (InputAction, Action<InputAction.CallbackContext>)> BoundActions = new();
+        static readonly Dictionary<string, (InputAction, Action<InputAction.CallbackContext>, Action<InputAction.CallbackContext>, Action<InputAction.CallbackContext>)> BoundActions = new();
 
         IDamageable[] damageables;
         IPrimaryAction[] primaryActions;
@@ -63,7 +63,7 @@ namespace Common
             primaryActions = FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.InstanceID).OfType<IPrimaryAction>().ToArray();
         }
         
-        void Start()
+        void OnEnable()
         {
             // Keep track of the input device being used
             InputSystem.onEvent += OnInputEvent;
@@ -170,7 +170,12 @@ namespace Common
         {
             // The rumble vector packs low-frequency motor, high-frequency motor and duration in
             // seconds into x, y and z.
-            if (UsingKeyboardAndMouse) yield break;
+            // A rumble stopped early by a newer one is reset here when the newer one does not play.
+            if (UsingKeyboardAndMouse)
+            {
+                Gamepad.current?.SetMotorSpeeds(0, 0);
+                yield break;
+            }
             if (Gamepad.current == null) yield break;
 
             Gamepad.current.SetMotorSpeeds(rumble.x, rumble.y);
@@ -186,20 +191,30 @@ namespace Common
         {
             if (!TryGetInputAction(actionName, out var action)) return;
 
+            if (BoundActions.TryGetValue(actionName, out var bound))
+            {
+                var (boundAction, boundCallback, onPerformed, onCanceled) = bound;
+                boundAction.performed -= boundCallback;
+                boundAction.canceled -= boundCallback;
+                boundAction.performed -= onPerformed;
+                boundAction.canceled -= onCanceled;
+            }
+
             action.performed += callback;
             action.canceled += callback;
             action.Enable();
 
-            // The same callback is stored so it can be detached and the action disabled on
-            // teardown.
-            BoundActions[actionName] = (action, callback);
             // Raised before the ActionTriggeredEvent handlers are attached below.
             BindEvent?.Invoke(action);
             
-            // These lambdas are never stored, so unsubscribing cannot remove them; each BindAction
-            // call for the same action adds another pair.
-            action.performed += ctx => ActionTriggeredEvent?.Invoke(action, true);
-            action.canceled += ctx => ActionTriggeredEvent?.Invoke(action, false);
+            Action<InputAction.CallbackContext> performed = ctx => ActionTriggeredEvent?.Invoke(action, true);
+            Action<InputAction.CallbackContext> canceled = ctx => ActionTriggeredEvent?.Invoke(action, false);
+            action.performed += performed;
+            action.canceled += canceled;
+
+            // The same callbacks are stored so they can be detached and the action disabled on
+            // teardown.
+            BoundActions[actionName] = (action, callback, performed, canceled);
         }
 
         static bool TryGetInputAction(string actionName, out InputAction action)
@@ -257,20 +272,18 @@ namespace Common
 
         void UnsubscribeToEvents()
         {
-            foreach (var (_, (action, callback)) in BoundActions)
+            foreach (var (_, (action, callback, performed, canceled)) in BoundActions)
             {
                 action.performed -= callback;
                 action.canceled -= callback;
+                action.performed -= performed;
+                action.canceled -= canceled;
                 action.Disable();
             }
 
             BoundActions.Clear();
             
             InputSystem.onEvent -= OnInputEvent;
-
-            // All three event lists are skipped when no damageables were found, even if primary
-            // actions or stats are present.
-            if (damageables.Length == 0) return;
 
             foreach (var damageable in damageables)
                 damageable.DamageEvent -= EnemyDamageEvent;

@@ -104,8 +104,8 @@ namespace Common
                 }
 
                 // Create decal
-                if ((1 << collisionEvents[0].colliderComponent.gameObject.layer & groundMask) == 0) return;
-                if (!decalPrefab) return;
+                if ((1 << collisionEvents[0].colliderComponent.gameObject.layer & groundMask) == 0) continue;
+                if (!decalPrefab) continue;
 
                 // The decal faces into the surface, and a random spin about the normal varies
                 // repeated decals.

@@ -78,19 +78,22 @@ namespace Common.SettingsUI
         {
             // Set navigation for the top buttons
             var topFirstNav = curveButtonsIn[0].button.navigation;
-            // Navigation is a struct copy and is never written back to the buttons, so these
-            // assignments do not change navigation.
+            // Navigation is a struct copy, so each one is written back to its button.
             topFirstNav.selectOnUp = curveButtonsIn[0].button.FindSelectableOnUp();
+            curveButtonsIn[0].button.navigation = topFirstNav;
 
             var topLastNav = curveButtonsIn[3].button.navigation; // exclude actual value
             topLastNav.selectOnDown = curveButtonsIn[3].button.FindSelectableOnDown();
+            curveButtonsIn[3].button.navigation = topLastNav;
 
             // Set navigation for the bottom buttons
             var bottomFirstNav = curveButtonsOut[0].button.navigation;
             bottomFirstNav.selectOnUp = curveButtonsOut[0].button.FindSelectableOnUp();
+            curveButtonsOut[0].button.navigation = bottomFirstNav;
 
             var bottomLastNav = curveButtonsOut[3].button.navigation; // exclude actual value
             bottomLastNav.selectOnDown = curveButtonsOut[3].button.FindSelectableOnDown();
+            curveButtonsOut[3].button.navigation = bottomLastNav;
         }
     
         public void Refresh()

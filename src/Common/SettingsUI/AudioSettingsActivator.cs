@@ -13,6 +13,9 @@ namespace Common.SettingsUI
         protected override void Start()
         {
             base.Start();
+            // The base turns this off when the field is missing or not a bool.
+            if (!enabled)
+                return;
 
             // With no target assigned, the AudioSource is looked up on this object.
             if (!target)

@@ -13,6 +13,9 @@ namespace Common.SettingsUI
         protected override void Start()
         {
             base.Start();
+            // The base turns this off when the field is missing or not a bool.
+            if (!enabled)
+                return;
 
             if (!target)
                 target = gameObject;

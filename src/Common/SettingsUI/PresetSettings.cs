@@ -111,12 +111,12 @@ namespace Common.SettingsUI
                         // punches and leaving the scale off.
                         targetButton.transform.DOComplete();
                         targetButton.transform.DOPunchScale(Vector3.one/3, 0.2f, 10, 1).SetUpdate(true);
+                    }
 
-                        if (wasInteractable)
-                        {
-                            parentCanvasGroup.interactable = false;
-                            EventSystem.current.SetSelectedGameObject(null);
-                        }
+                    if (wasInteractable)
+                    {
+                        parentCanvasGroup.interactable = false;
+                        EventSystem.current.SetSelectedGameObject(null);
                     }
                 }
             }

@@ -208,7 +208,7 @@ namespace Common.SettingsUI
         {
             // Left and right only step the value when a number field is shown; bool rows skip
             // this.
-            if (numberField && !numberField.gameObject.activeSelf)
+            if (!numberField || !numberField.gameObject.activeSelf)
                 return;
 
             switch (eventData.moveDir)

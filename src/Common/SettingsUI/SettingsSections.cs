@@ -37,10 +37,9 @@ namespace Common.SettingsUI
         private int currentIndex;
 
         [SerializeField] private Transform presetsContainer;
-        private void Awake()
+        private void OnEnable()
         {
-            // Subscribed in Awake but removed in OnDisable, so after one disable and enable these
-            // handlers are no longer attached.
+            // Subscribed on each enable, as OnDisable removes them.
             changeSectionInput.action.performed += ChangeSectionInput;
             InputManager.InputDeviceChangedEvent += InputManagerOnInputDeviceChangedEvent;
             InputManager.ActionTriggeredEvent += InputManagerOnActionTriggeredEvent;
@@ -230,11 +229,12 @@ namespace Common.SettingsUI
                             if (selectable.FindSelectableOnDown())
                             {
                                 nav.selectOnDown = selectable.FindSelectableOnDown();
-                                continue;
                             }
-
-                            nav.selectOnDown =
-                                presetsContainer.GetComponentInChildren<Selectable>();
+                            else
+                            {
+                                nav.selectOnDown =
+                                    presetsContainer.GetComponentInChildren<Selectable>();
+                            }
                         }
                         else
                         {

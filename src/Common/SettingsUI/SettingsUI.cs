@@ -55,6 +55,14 @@ namespace Common.SettingsUI
          canvasGroup = GetComponent<CanvasGroup>();
          settingsSection = GetComponentInChildren<SettingsSections>();
 
+         // Initial State
+         canvasGroup.alpha = 0;
+         canvasGroup.interactable = false;
+         canvasGroup.blocksRaycasts = false;
+      }
+
+      private void OnEnable()
+      {
          // Input
          if (toggleInput)
          {
@@ -67,11 +75,6 @@ namespace Common.SettingsUI
             cancelInput.action.Enable();
             cancelInput.action.performed += CancelInput;
          }
-         
-         // Initial State
-         canvasGroup.alpha = 0;
-         canvasGroup.interactable = false;
-         canvasGroup.blocksRaycasts = false;
       }
 
       private void OnDisable()
@@ -79,7 +82,7 @@ namespace Common.SettingsUI
 
          // ! Note: the OnDisable behaviour ensures that the Input callback removal 
          // runs no matter if the invoker needs to remain in the scene or not .
-         // On Scene Switching, the Start and OnDisable methods of this script are called,
+         // On Scene Switching, the OnEnable and OnDisable methods of this script are called,
          // but OnDestroy is not necessarily (or at least after this object's reference was destroyed) 
          if (toggleInput)
          {
@@ -146,8 +149,8 @@ namespace Common.SettingsUI
          InputManager.SetInputAvailability(isPaused == false);
          // Re-enabled after the availability change, so the menu can still be opened and closed
          // while other input is blocked.
-         toggleInput.action.Enable();
-         cancelInput.action.Enable();
+         if (toggleInput) toggleInput.action.Enable();
+         if (cancelInput) cancelInput.action.Enable();
          Cursor.lockState = isPaused ? CursorLockMode.None : storedCursorLockMode;
          // While paused the cursor is always shown; on close its previous visibility returns.
          Cursor.visible = isPaused || storedCursorVisibility;
