@@ -95,13 +95,13 @@ namespace Common
 
             // Hits of at least half the max health hold the trailing bar longer (0.35 s instead of
             // 0.23 s), so big hits read longer.
-            var level = stats.lastDamage >= stats.maxHealth/2;
+            var bigHit = stats.lastDamage >= stats.maxHealth/2;
             
             delayedRect.gameObject.SetActive(true);
             // Finishing the previous trail snaps it to its last target before the new shrink
             // starts.
             delayedRect.DOComplete();
-            delayedRect.DOSizeDelta(size, .25f).SetEase(Ease.OutBack).SetDelay(level ? .35f : .23f);
+            delayedRect.DOSizeDelta(size, .25f).SetEase(Ease.OutBack).SetDelay(bigHit ? .35f : .23f);
 
             if (!fadeWhenIdle || !canvasGroup) return;
 

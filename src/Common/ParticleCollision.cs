@@ -74,11 +74,11 @@ namespace Common
                     // Force falls off linearly from explosiveForce at the impact point to zero at
                     // the radius edge. With force 500 and radius 4, a collider 1 unit away gets
                     // 375.
-                    var t = Mathf.Lerp(explosiveForce, 0, distance / explosiveRadius);
+                    var force = Mathf.Lerp(explosiveForce, 0, distance / explosiveRadius);
 
                     if (collider.TryGetComponent<Rigidbody>(out var rb))
                     {
-                        rb.AddExplosionForce(t, position, explosiveRadius, explosiveUp, ForceMode.Impulse);
+                        rb.AddExplosionForce(force, position, explosiveRadius, explosiveUp, ForceMode.Impulse);
                     }
 
                     if (collider.TryGetComponent<IDamageable>(out var damageableExplosion))
@@ -89,7 +89,7 @@ namespace Common
 
                         // The push distance is a third of the scaled force, so a force of 375
                         // moves the target about 125 units.
-                        var targetPos = collider.transform.position + displacement * (t / 3);
+                        var targetPos = collider.transform.position + displacement * (force / 3);
 
                         if (ignoreVerticalExplosion)
                         {

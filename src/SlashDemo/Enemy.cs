@@ -186,11 +186,11 @@ namespace SlashDemo
                 }
                 // attackOrigin sits one unit up and half the attack range ahead; with a range of 2
                 // it is one unit in front of the chest.
-                Vector3 oreintation = Quaternion.Euler(0, 0, 0) * transform.forward;
+                Vector3 orientation = Quaternion.Euler(0, 0, 0) * transform.forward;
                 Vector3 center = transform.position + (Vector3.up * 1);
-                attackOrigin = center + oreintation * attackRange / 2;
-                var Hits = Physics.OverlapSphere(attackOrigin, attackRadius, attackLayerMask);
-                foreach (var hit in Hits)
+                attackOrigin = center + orientation * attackRange / 2;
+                var hits = Physics.OverlapSphere(attackOrigin, attackRadius, attackLayerMask);
+                foreach (var hit in hits)
                 {
                     // Each transform is hit once per swing, and other enemies are skipped so
                     // enemies never damage each other.

@@ -17,7 +17,7 @@ namespace SlashDemo
         private CanvasGroup previewGroup;
         private CanvasGroup lockGroup;
         [SerializeField] private Transform target;
-        private bool input;
+        private bool activeLockInput;
         private AudioSource source;
 
 
@@ -44,15 +44,15 @@ namespace SlashDemo
         /// With no target, only the lock marker is hidden; the stored input state still applies
         /// when a target is next previewed.
         /// </summary>
-        private void LockInputEvent(bool obj)
+        private void LockInputEvent(bool active)
         {
-            input = obj;
+            activeLockInput = active;
             if (!target)
             {
                 lockGroup.alpha = 0f;
                 return;
             }
-            if (obj)
+            if (active)
             {
                 previewGroup.alpha = 0f;
                 ActivateLock(true);
@@ -75,7 +75,7 @@ namespace SlashDemo
             }
             // When the lock input is already held, a newly previewed enemy locks at once without
             // showing the preview marker.
-            if (input)
+            if (activeLockInput)
             {
                 ActivateLock(true);
             }

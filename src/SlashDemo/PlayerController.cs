@@ -85,7 +85,7 @@ namespace SlashDemo
         private float accelTimer;
         private float decelTimer;
 
-        private Coroutine healthdecayCoroutine;
+        private Coroutine healthDecayCoroutine;
 
         public Stats Stats
         {
@@ -414,9 +414,9 @@ namespace SlashDemo
         /// </summary>
         private void StartHealthDecay()
         {
-            if (healthdecayCoroutine != null) StopCoroutine(healthdecayCoroutine);
+            if (healthDecayCoroutine != null) StopCoroutine(healthDecayCoroutine);
             float decayRate = 0.05f;
-            healthdecayCoroutine = StartCoroutine(HealthDecayCoroutine());
+            healthDecayCoroutine = StartCoroutine(HealthDecayCoroutine());
             
             IEnumerator HealthDecayCoroutine()
             {
@@ -454,9 +454,9 @@ namespace SlashDemo
         public void TakeDamage(float amount, Vector3 origin)
         {
             //Do knockback
-            Vector3 knockdirection = transform.position - origin;
-            knockdirection.y = 0;
-            knockdirection.Normalize();
+            Vector3 knockDirection = transform.position - origin;
+            knockDirection.y = 0;
+            knockDirection.Normalize();
             DamageEvent?.Invoke(amount, origin);
 
             if (state == PlayerStates.Ghost)
@@ -472,7 +472,7 @@ namespace SlashDemo
             float knockProgress = 0;
             DOVirtual.Float(0, 3, 0.1f, amount =>
             {
-                characterController.Move(knockdirection * (amount - knockProgress));
+                characterController.Move(knockDirection * (amount - knockProgress));
                 knockProgress = amount;
             }).SetTarget(transform);
         }
@@ -533,7 +533,7 @@ namespace SlashDemo
                     // spheres overlap.
                     if (attackHits.Contains(hit.transform)) continue;
                     // Keeps the player from hitting itself.
-                    if (hit.TryGetComponent(out PlayerController player1)) continue;
+                    if (hit.TryGetComponent(out PlayerController player)) continue;
                     if (hit.TryGetComponent(out IDamageable damageable))
                     {
                         attackHits.Add(hit.transform);

@@ -87,15 +87,13 @@ namespace Common.SettingsUI
                 // key's digit.
                 if (Input.GetKeyDown((KeyCode)(48 + i))) // KeyCode.Alpha1 is 49
                 {
-                    // Despite its name, this flag is true when the group was NOT interactable and
-                    // was enabled here only for this press.
-                    bool wasInteractable = false;
+                    bool madeInteractable = false;
                     // A Button ignores submit while its canvas group is non-interactable, so the
                     // group is enabled for the press and restored afterwards.
                     if (!parentCanvasGroup.interactable)
                     {
                         parentCanvasGroup.interactable = true;
-                        wasInteractable = true;
+                        madeInteractable = true;
                     }
                     
                     int buttonIndex = i - 1;
@@ -113,7 +111,7 @@ namespace Common.SettingsUI
                         targetButton.transform.DOPunchScale(Vector3.one/3, 0.2f, 10, 1).SetUpdate(true);
                     }
 
-                    if (wasInteractable)
+                    if (madeInteractable)
                     {
                         parentCanvasGroup.interactable = false;
                         EventSystem.current.SetSelectedGameObject(null);

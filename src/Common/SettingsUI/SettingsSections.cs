@@ -57,7 +57,7 @@ namespace Common.SettingsUI
             gameSettings = GlobalManager.instance.data;
         }
 
-        private void InputManagerOnActionTriggeredEvent(InputAction arg1, bool arg2)
+        private void InputManagerOnActionTriggeredEvent(InputAction action, bool down)
         {
             // Index 0 and 1 are the two switch prompts; both sprite arrays need at least two
             // entries.
@@ -67,7 +67,7 @@ namespace Common.SettingsUI
                 InputManager.UsingKeyboardAndMouse ? keyboardSprites[1] : gamepadSprites[1];
         }
 
-        private void InputManagerOnInputDeviceChangedEvent(InputDevice obj)
+        private void InputManagerOnInputDeviceChangedEvent(InputDevice device)
         {
             sectionSwitchPrompts[0].sprite =
                 InputManager.UsingKeyboardAndMouse ? keyboardSprites[0] : gamepadSprites[0];
@@ -82,7 +82,7 @@ namespace Common.SettingsUI
             InputManager.ActionTriggeredEvent -= InputManagerOnActionTriggeredEvent;
         }
 
-        private void ChangeSectionInput(InputAction.CallbackContext obj)
+        private void ChangeSectionInput(InputAction.CallbackContext context)
         {
             if (!settingsUI)
                 return;
@@ -92,10 +92,10 @@ namespace Common.SettingsUI
 
             // Action value is taken as -1 or +1; Repeat wraps the index, e.g. from 0 with -1 over
             // 4 sections it gives 3.
-            int newSection = (int)Mathf.Repeat(currentIndex + obj.ReadValue<float>(), allSections.Length);
+            int newSection = (int)Mathf.Repeat(currentIndex + context.ReadValue<float>(), allSections.Length);
             // Clamp01 maps -1 to prompt 0 and +1 to prompt 1, so the punch lands on the prompt for
             // that direction.
-            int index = (int)Mathf.Clamp01(obj.ReadValue<float>());
+            int index = (int)Mathf.Clamp01(context.ReadValue<float>());
             
             sectionSwitchPrompts[index].transform.DOComplete();
             sectionSwitchPrompts[index].transform.DOPunchScale(Vector3.one * 0.2f, 0.2f, 10, 1).SetUpdate(true);
