@@ -21,7 +21,7 @@ namespace Tests
         static void Set(object o, string field, object v) =>
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, v);
 
-        [Fact] // Job 12: two enemies hit within one sweep (inside hitStopInterval + cooldown) freeze time only once
+        [Fact] // two enemies hit within one sweep (inside hitStopInterval + cooldown) freeze time only once
         public void HitStopOncePerIntervalAndCooldown()
         {
             Play.Load(0);
@@ -42,7 +42,7 @@ namespace Tests
             Assert.Equal(new[] { 2f, 2f }, new[] { Foe("Enemy 1"), Foe("Enemy 2") }.Select(e => e.Stats.currentHealth));
         }
 
-        [Fact] // Job 17: Cancel alone does not open the menu; Escape (Pause and Cancel in one frame) opens it and keeps it open; a second Escape closes it
+        [Fact] // Cancel alone does not open the menu; Escape (Pause and Cancel in one frame) opens it and keeps it open; a second Escape closes it
         public void CancelOnlyClosesAndEscapeTogglesOnce()
         {
             Play.Load(0);
@@ -57,7 +57,7 @@ namespace Tests
             Assert.Equal(1, Time.timeScale);
         }
 
-        [Fact] // Job 21: GameSettings.ApplyPreset rejects a preset of another settings type and changes nothing
+        [Fact] // GameSettings.ApplyPreset rejects a preset of another settings type and changes nothing
         public void PresetOfOtherTypeRejected()
         {
             Play.Load(0);
@@ -68,7 +68,7 @@ namespace Tests
             Assert.True(data.enemyHitParticle);
         }
 
-        [Fact] // Jobs 19/20: an activator naming a missing or non-bool field, or a binder naming a missing field, logs, disables itself, leaves its object; an unbound row ignores left and right
+        [Fact] // an activator naming a missing or non-bool field, or a binder naming a missing field, logs, disables itself, leaves its object; an unbound row ignores left and right
         public void MisnamedFieldsDisableActivatorAndBinder()
         {
             Play.Load(0);
@@ -109,7 +109,7 @@ namespace Tests
             }
         }
 
-        [Fact] // Jobs 13/14: GetBindingNameForDevice gives a composite's name or a control's name for the device's scheme
+        [Fact] // GetBindingNameForDevice gives a composite's name or a control's name for the device's scheme
         public void BindingNamesForDevice()
         {
             Play.Load(0);
@@ -124,7 +124,7 @@ namespace Tests
             Assert.Equal("Shoulders", Name("ChangeSection", Gamepad.current));
         }
 
-        [Fact] // Jobs 1/5/7: an enemy's attack dash does not cut off the hero's dodge, which would leave the hero unable to walk
+        [Fact] // an enemy's attack dash does not cut off the hero's dodge, which would leave the hero unable to walk
         public void EnemyDashLeavesHeroDodgeAlone()
         {
             Play.Load(0);

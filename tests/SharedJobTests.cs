@@ -28,7 +28,7 @@ namespace Tests
         static float Sfx => Play.Field<AudioMixer>(SceneLoader.instance, "audioMixer").GetFloat("SFX", out var db) ? db : float.NaN;
         static void Menu() => Play.Do("press <Keyboard>/escape", "wait 0.3", "release <Keyboard>/escape");
 
-        [Fact] // Job 13: device tracking, cursor, change event; gamepad rumble on damage and death, then off, also when a switch to the keyboard cuts one short
+        [Fact] // device tracking, cursor, change event; gamepad rumble on damage and death, then off, also when a switch to the keyboard cuts one short
         public void DeviceTrackingAndRumble()
         {
             Play.Load(1);
@@ -67,7 +67,7 @@ namespace Tests
             }
         }
 
-        [Fact] // Job 14: a prompt line per bound action, device icons that swap, full alpha and pop while pressed, also after the display is re-enabled
+        [Fact] // a prompt line per bound action, device icons that swap, full alpha and pop while pressed, also after the display is re-enabled
         public void ControlPrompts()
         {
             Play.Load(0);
@@ -99,7 +99,7 @@ namespace Tests
             Assert.Equal("Key Left Button", icon.sprite.name);
         }
 
-        [Fact] // Job 15: fade and SFX fade, next scene (presses while loading ignored), wrap, restart, loader survives, one triggered event a press after the round trip
+        [Fact] // fade and SFX fade, next scene (presses while loading ignored), wrap, restart, loader survives, one triggered event a press after the round trip
         public void SceneSwitching()
         {
             Play.Load(0);
@@ -131,7 +131,7 @@ namespace Tests
             Assert.Equal(0f, fade.alpha);
         }
 
-        [Fact] // Job 16: SFX pool round robin, particle emit/collision sounds, UI select/submit, slider sound stops 0.2 s after change
+        [Fact] // SFX pool round robin, particle emit/collision sounds, UI select/submit, slider sound stops 0.2 s after change
         public void Sounds()
         {
             Play.Load(1);
@@ -155,7 +155,7 @@ namespace Tests
             Assert.Equal(1, tick.playCount);
         }
 
-        [Fact] // Job 17: pause menu freezes time, shows menu, frees cursor, blocks input, selects; closing restores; a menu with only its toggle input opens fully
+        [Fact] // pause menu freezes time, shows menu, frees cursor, blocks input, selects; closing restores; a menu with only its toggle input opens fully
         public void PauseMenu()
         {
             Play.Load(0);
@@ -191,7 +191,7 @@ namespace Tests
             Assert.Equal("moveSpeed", Selected);
         }
 
-        [Fact] // Job 18: tabs named after sections, ChangeSection wraps, tab click, active tab grows, navigation, prompts follow device, also after the menu is re-enabled
+        [Fact] // tabs named after sections, ChangeSection wraps, tab click, active tab grows, navigation, prompts follow device, also after the menu is re-enabled
         public void MenuSections()
         {
             Play.Load(0);
@@ -220,7 +220,7 @@ namespace Tests
             Assert.Equal(("Pad Left Shoulder", "Pad Right Shoulder"), (Sprite("PrevPrompt"), Sprite("NextPrompt")));
         }
 
-        [Fact] // Job 19: rows show nicified names and values; steppers, left/right and toggles write settings the game uses
+        [Fact] // rows show nicified names and values; steppers, left/right and toggles write settings the game uses
         public void SettingRows()
         {
             Play.Load(0);
@@ -248,7 +248,7 @@ namespace Tests
             Assert.True(data.enableSwordSpin);
         }
 
-        [Fact] // Job 20: activators show/hide an object, mute a source, fade a group to match a bool setting, and follow changes
+        [Fact] // activators show/hide an object, mute a source, fade a group to match a bool setting, and follow changes
         public void Activators()
         {
             Play.Load(0);
@@ -268,7 +268,7 @@ namespace Tests
             Assert.True(trail.activeSelf);
         }
 
-        [Fact] // Job 21: a button per preset; key 1 or a click copies it into the settings, refreshes rows/activators/curves, title when closed; a key past the last preset leaves the closed menu non-interactable
+        [Fact] // a button per preset; key 1 or a click copies it into the settings, refreshes rows/activators/curves, title when closed; a key past the last preset leaves the closed menu non-interactable
         public void Presets()
         {
             Play.Load(0);
@@ -298,7 +298,7 @@ namespace Tests
             Assert.Empty(GUI.Labels);
         }
 
-        [Fact] // Job 22: curve buttons set the curve and preview; previews match the current curves on open
+        [Fact] // curve buttons set the curve and preview; previews match the current curves on open
         public void CurvePicker()
         {
             Play.Load(0);
@@ -314,7 +314,7 @@ namespace Tests
             Assert.Equal("Curve EaseOut", Sprite("AccelPreview"));
         }
 
-        [Fact] // Job 23: the SFX toggle sets the mixer's SFX to -80 dB and back to 0 dB
+        [Fact] // the SFX toggle sets the mixer's SFX to -80 dB and back to 0 dB
         public void SfxMuteToggle()
         {
             Play.Load(0);
@@ -325,7 +325,7 @@ namespace Tests
             Assert.Equal(0f, Sfx);
         }
 
-        [Fact] // Job 24: a press fires the projectile and the action event (rumble); holding charges; early release cancels; a re-enabled cannon fires once a press
+        [Fact] // a press fires the projectile and the action event (rumble); holding charges; early release cancels; a re-enabled cannon fires once a press
         public void FireAndCharge()
         {
             Play.Load(1);
@@ -350,7 +350,7 @@ namespace Tests
             Assert.Equal(3, ps.playCount);
         }
 
-        [Fact] // Job 25: a hit damages and knocks back the target, shakes, plays the impact sound, explodes, leaves a ground decal
+        [Fact] // a hit damages and knocks back the target, shakes, plays the impact sound, explodes, leaves a ground decal
         public void ProjectileImpact()
         {
             Play.Load(1);
@@ -373,7 +373,7 @@ namespace Tests
             Assert.Equal(3, impulse.ImpulseCount);
         }
 
-        [Fact] // Job 26: spray pattern steps and loops, empty pattern gives zero, Raw preset's random spread stays in bounds
+        [Fact] // spray pattern steps and loops, empty pattern gives zero, Raw preset's random spread stays in bounds
         public void RecoilPatterns()
         {
             Play.Load(1);

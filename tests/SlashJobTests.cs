@@ -43,7 +43,7 @@ namespace Tests
             for (int i = 0; i < 10 && e && e.Stats.currentHealth > 0; i++) Hit(e);
         }
 
-        [Fact] // Job 1: camera-relative movement, acceleration, easing out, knockback adds to walking
+        [Fact] // camera-relative movement, acceleration, easing out, knockback adds to walking
         public void MoveHero()
         {
             Play.Load(0);
@@ -77,7 +77,7 @@ namespace Tests
             Assert.True(Pos.x - walking.x > 2.2f && Mathf.Abs(Pos.z - walking.z - 3) < 0.01f, $"{walking} {Pos}");
         }
 
-        [Fact] // Job 2: face the mouse point (not too close), the movement, or the right stick
+        [Fact] // face the mouse point (not too close), the movement, or the right stick
         public void FaceDirection()
         {
             Play.Load(0);
@@ -98,7 +98,7 @@ namespace Tests
             Assert.True(P.transform.forward.z > 0.99f, P.transform.forward.ToString());
         }
 
-        [Fact] // Job 3: preview marker, lock held (marker, sound, zoom, group weight, facing), release clears, a re-lock inside the hiding fade keeps the marker
+        [Fact] // preview marker, lock held (marker, sound, zoom, group weight, facing), release clears, a re-lock inside the hiding fade keeps the marker
         public void LockOn()
         {
             Play.Load(0);
@@ -126,7 +126,7 @@ namespace Tests
             Assert.Equal((E(1).transform, 1f), (Play.Field<Transform>(P, "lockedEnemy"), mark.alpha));
         }
 
-        [Fact] // Job 4: sweep hits each enemy once, forward dash, alternating sides, Attack trigger, cooldown
+        [Fact] // sweep hits each enemy once, forward dash, alternating sides, Attack trigger, cooldown
         public void Slash()
         {
             Play.Load(0);
@@ -152,7 +152,7 @@ namespace Tests
             Assert.Equal(1.8f, Flat(after, Pos), 1);
         }
 
-        [Fact] // Job 5: dodge along the facing, none before dodgeDelay
+        [Fact] // dodge along the facing, none before dodgeDelay
         public void Dodge()
         {
             Play.Load(0);
@@ -165,7 +165,7 @@ namespace Tests
             Assert.Equal(8, Pos.x, 1);
         }
 
-        [Fact] // Job 6: drain ~2/s, Human -> Ghost -> Death, only a Ghost loses health to hits, knockback, mask makes Human
+        [Fact] // drain ~2/s, Human -> Ghost -> Death, only a Ghost loses health to hits, knockback, mask makes Human
         public void DrainFormsMasks()
         {
             Play.Load(0);
@@ -195,7 +195,7 @@ namespace Tests
             Assert.True(P.Stats.currentHealth > 95);
         }
 
-        [Fact] // Job 7: chase, wind up with a flash, dash and hit the hero; a killed enemy drops its mask
+        [Fact] // chase, wind up with a flash, dash and hit the hero; a killed enemy drops its mask
         public void Enemies()
         {
             Play.Load(0);
@@ -226,7 +226,7 @@ namespace Tests
             Assert.Equal((3f, 10f), (drop.StatValues.maxHealth, drop.StatValues.attackDamage));
         }
 
-        [Fact] // Job 8: health falls by the damage, knockback away, death shrinks and destroys
+        [Fact] // health falls by the damage, knockback away, death shrinks and destroys
         public void DamageAndDeath()
         {
             Play.Load(0);
@@ -246,7 +246,7 @@ namespace Tests
             Assert.True(!e);
         }
 
-        [Fact] // Job 9: hit feedback (particle, blink, shake, lean, sound), death particle, swing feedback, sword blink
+        [Fact] // hit feedback (particle, blink, shake, lean, sound), death particle, swing feedback, sword blink
         public void HitAndSwingFeedback()
         {
             Play.Load(0);
@@ -283,7 +283,7 @@ namespace Tests
             Assert.True(Mathf.Abs(death.y - 1) < 0.01f && Flat(death, at) < 2, $"{death} {at}");
         }
 
-        [Fact] // Job 10: a bar per Stats over its target, hidden until hit, fill and trail shrink, fade, hidden by setting, removed on death, shown again back in front of the camera
+        [Fact] // a bar per Stats over its target, hidden until hit, fill and trail shrink, fade, hidden by setting, removed on death, shown again back in front of the camera
         public void HealthBars()
         {
             Play.Load(0);
@@ -330,7 +330,7 @@ namespace Tests
             Assert.True(!bar && Play.All<HealthBar>().Length == 3);
         }
 
-        [Fact] // Job 11: composer distances, impulse listeners and active camera follow the settings
+        [Fact] // composer distances, impulse listeners and active camera follow the settings
         public void CameraRig()
         {
             Play.Load(0);
@@ -353,7 +353,7 @@ namespace Tests
             Assert.All(Play.All<CinemachineImpulseListener>(), l => Assert.True(l.enabled));
         }
 
-        [Fact] // Job 12: hit stop for hitStopInterval of real time, impulse along the hit, impulse on action when shakeOnAction, a scene load during a freeze restores time
+        [Fact] // hit stop for hitStopInterval of real time, impulse along the hit, impulse on action when shakeOnAction, a scene load during a freeze restores time
         public void HitStopAndShake()
         {
             Play.Load(0);

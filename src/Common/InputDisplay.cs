@@ -129,10 +129,7 @@ namespace Common
             // before the load.
             if (SceneLoader.instance.storeDeviceOnLoad != null)
             {
-                var currDevice = SceneLoader.instance.storeDeviceOnLoad;
-                
-                if(currentDevice != currDevice)
-                    currentDevice = currDevice;
+                currentDevice = SceneLoader.instance.storeDeviceOnLoad;
             }
             
             // With no known device the first device registered with the input system is used,
@@ -153,14 +150,13 @@ namespace Common
                 // Actions with no binding for this device's scheme keep their previous icon.
                 if (bindingName != null)
                 {
-                    var controlName = bindingName;
                     // Any device that is not a gamepad is shown with the keyboard and mouse icon
                     // set.
                     var deviceName = device is Gamepad
                         ? "Gamepad"
                         : "Keyboard&Mouse";
 
-                    UpdateIconForEntry(entry, deviceName, controlName);
+                    UpdateIconForEntry(entry, deviceName, bindingName);
                 }
             }
         }

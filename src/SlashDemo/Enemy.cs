@@ -186,7 +186,7 @@ namespace SlashDemo
                 }
                 // attackOrigin sits one unit up and half the attack range ahead; with a range of 2
                 // it is one unit in front of the chest.
-                Vector3 orientation = Quaternion.Euler(0, 0, 0) * transform.forward;
+                Vector3 orientation = Quaternion.identity * transform.forward;
                 Vector3 center = transform.position + (Vector3.up * 1);
                 attackOrigin = center + orientation * attackRange / 2;
                 var hits = Physics.OverlapSphere(attackOrigin, attackRadius, attackLayerMask);

@@ -18,7 +18,7 @@ namespace Common.SettingsUI
         /// <summary>
         /// A clamp of (0,0) means no limits; any other value bounds the result to [x, y].
         /// </summary>
-        public Vector2 clamp = new Vector2(0, 0);
+        public Vector2 clamp = Vector2.zero;
         
         private float value;
         

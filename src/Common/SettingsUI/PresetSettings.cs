@@ -56,7 +56,7 @@ namespace Common.SettingsUI
             {
                 // Every asset in the folder is assumed to be a GameSettings; any other
                 // ScriptableObject there makes this cast throw.
-                GameSettings gameSetting = (GameSettings)(object)loadedPresets[i];
+                GameSettings gameSetting = (GameSettings)loadedPresets[i];
                 var button = Instantiate(buttonTemplate, transform);
                 button.gameObject.SetActive(true);
 
@@ -85,7 +85,7 @@ namespace Common.SettingsUI
             {
                 // Key codes 49 to 57 cover the top-row digits 1 to 9, so i maps straight to the
                 // key's digit.
-                if (Input.GetKeyDown((KeyCode)(48 + i))) // KeyCode.Alpha1 is 49
+                if (Input.GetKeyDown(KeyCode.Alpha0 + i))
                 {
                     bool madeInteractable = false;
                     // A Button ignores submit while its canvas group is non-interactable, so the
