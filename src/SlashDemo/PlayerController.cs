@@ -470,10 +470,10 @@ namespace SlashDemo
             // ends.
             transform.DOComplete();
             float knockProgress = 0;
-            DOVirtual.Float(0, 3, 0.1f, amount =>
+            DOVirtual.Float(0, 3, 0.1f, distance =>
             {
-                characterController.Move(knockDirection * (amount - knockProgress));
-                knockProgress = amount;
+                characterController.Move(knockDirection * (distance - knockProgress));
+                knockProgress = distance;
             }).SetTarget(transform);
         }
 
