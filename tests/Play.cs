@@ -30,5 +30,8 @@ namespace Tests
 
         public static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+        public static void Set(object target, string name, object value) =>
+            target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 }

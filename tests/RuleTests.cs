@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Common;
 using Common.SettingsUI;
 using Example;
@@ -17,9 +16,6 @@ namespace Tests
     public class RuleTests
     {
         static Enemy Foe(string name) => Play.All<Enemy>().First(e => e.name == name);
-
-        static void Set(object o, string field, object v) =>
-            o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, v);
 
         [Fact] // two enemies hit within one sweep (inside hitStopInterval + cooldown) freeze time only once
         public void HitStopOncePerIntervalAndCooldown()
@@ -81,14 +77,14 @@ namespace Tests
                 var activators = new[] { "noSuchField", "moveSpeed" }.Select(f =>
                 {
                     var a = ambience.AddComponent<SettingsActivator>();
-                    Set(a, "fieldName", f);
+                    Play.Set(a, "fieldName", f);
                     return a;
                 }).ToArray();
                 Play.Do("press <Keyboard>/escape", "wait 0.1", "click Sound");
                 var row = Play.One<Slider>().gameObject;
                 var binder = row.AddComponent<SettingsBinder>();
-                Set(binder, "settings", GlobalManager.instance.data);
-                Set(binder, "fieldName", "noSuchField");
+                Play.Set(binder, "settings", GlobalManager.instance.data);
+                Play.Set(binder, "fieldName", "noSuchField");
                 Play.Do("wait 0.1");
                 Assert.All(activators, a => Assert.False(a.enabled));
                 Assert.True(ambience.activeSelf);
@@ -100,7 +96,7 @@ namespace Tests
                 Assert.Contains("[Error] Field noSuchField not found or not a bool on SlashSettings", log.ToString());
                 Assert.Contains("[Error] Field moveSpeed not found or not a bool on SlashSettings", log.ToString());
                 Assert.Contains("[Error] Field noSuchField not found on SlashSettings", log.ToString());
-                Set(row.AddComponent<SettingsBinder>(), "settings", GlobalManager.instance.data);
+                Play.Set(row.AddComponent<SettingsBinder>(), "settings", GlobalManager.instance.data);
                 Play.Do("wait 0.1", "select Slider", "navigate left");
             }
             finally

@@ -186,7 +186,7 @@ namespace Tests
             Play.Do("press <Keyboard>/escape", "wait 0.1");
             Assert.True(ui.isPaused);
             Play.Load(0);
-            typeof(SettingsUI).GetField("cancelInput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Play.One<SettingsUI>(), null);
+            Play.Set(Play.One<SettingsUI>(), "cancelInput", null);
             Play.Do("press <Gamepad>/start", "wait 0.1", "release <Gamepad>/start");
             Assert.Equal("moveSpeed", Selected);
         }
